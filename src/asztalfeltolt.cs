@@ -88,6 +88,7 @@ namespace tableload
                 globals.myConnectionString = myConnectionString;
                 
                 this.alappenzkerek = alappenzkerek;
+                globals.alappenzkerek = alappenzkerek;
                 this.forditottszerviz = forditottszerviz;
                 globals.forgalommezok = forgalommezok;
                 
