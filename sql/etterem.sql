@@ -151,7 +151,7 @@ CREATE TABLE kedvezmeny_kategoria (
 
 CREATE TABLE kategoria (
   kategoriaid BIGINT NOT NULL PRIMARY KEY,
-  kategoriaszulo BIGINT
+  kategoriaszulo BIGINT NOT NULL DEFAULT 0
 );
 
 CREATE TABLE user (

@@ -14,8 +14,8 @@ INSERT INTO asztal (asztalid, nev, szek) VALUES (1, 'Asztal 1', 4);
 INSERT INTO fizetoeszkoz (fizetoeszkozid, hosszunev, rovidnev) VALUES (1, 'Keszpenz', 'Ft');
 
 INSERT INTO asztal_rendeles (asztalrendelesid, asztal_id, kezdoido, status, szekszam) VALUES (1, 1, NOW(), NULL, 2);
-INSERT INTO rendeles (rendelesid, asztal_rendeles_id, termek_id, ter_ki_id, termek_db, termek_ar, szek_id, rendelesido, user_id, kor_szam) VALUES
-  (1, 1, 100, 1000, 2, 1500, 1, NOW(), 1, 0),
-  (2, 1, 101, 1001, 1, 800, 1, NOW(), 1, 0),
-  (3, 1, 101, 1001, 2, 800, 2, NOW(), 1, 0);
+INSERT INTO rendeles (rendelesid, asztal_rendeles_id, termek_id, ter_ki_id, termek_db, termek_ar, modosito_osszeg, szek_id, rendelesido, user_id, kor_szam) VALUES
+  (1, 1, 100, 1000, 2, 1500, 200, 1, NOW(), 1, 0),
+  (2, 1, 101, 1001, 1, 800, NULL, 1, NOW(), 1, 0),
+  (3, 1, 101, 1001, 2, 800, NULL, 2, NOW(), 1, 0);
 INSERT INTO rendeles_modositok (rendelesmodositokid, rendeles_id, modosito_id, mod_ar, mod_darab) VALUES (1, 1, 1, 200, 1);

@@ -892,9 +892,8 @@ namespace tableload
                     vendegfizeteskedvezmeny += termekgrid[ii].vendegkedvezmeny;
                     vendegfizetesszerviz += termekgrid[ii].vendegszervizdij;
                 }
-                // The amount due is net plus discount plus service: the undiscounted total with
-                // service. Any real discount is taken off later, through the -1000000 entries.
-                vegossz = vendegfizeteskedvezmeny + vendegfizetesvegosszeg + vendegfizetesszerviz;
+                // The amount due is the discounted goods plus service.
+                vegossz = vendegfizetesvegosszeg + vendegfizetesszerviz;
                 List<fizetestype> fizetoeszkozok = new List<fizetestype>();
                 fizetestype fmt = new fizetestype();
                 fmt.penznem = fizetoeszkozid;

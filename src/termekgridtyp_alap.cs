@@ -126,7 +126,7 @@ namespace tableload
             {
                 modositoosszege = value;
                 // The setter always raises notifications, even when the value is unchanged, so
-                // each += below notifies every dependent property.
+                // each assignment below notifies every dependent property.
                 OnPropertyChanged("modositonevek");
                 OnPropertyChanged("termekarmod");
                 OnPropertyChanged("autofizetendoosszeg");
@@ -226,7 +226,7 @@ namespace tableload
                         {
                             if (modositonevekmaradék != "") modositonevekmaradék += ", ";
                             modositonevekmaradék += modositok[i].modosito_nev + " (" + modositok[i].modosito_darab.ToString() + "x" + modositok[i].modosito_teljesar.ToString() + ")";
-                            modositoosszeg += modositok[i].modosito_darab * modositok[i].modosito_teljesar;
+                            modositoosszeg = modositoosszege + modositok[i].modosito_darab * modositok[i].modosito_teljesar;
                             if (modositok[i].modosito_teljesar != 0)
                             {
                                 if (fizetosmodositonevekmaradék != "") fizetosmodositonevekmaradék += "\n";
@@ -284,13 +284,13 @@ namespace tableload
                         {
                             if (modositonevekmaradék != "") modositonevekmaradék += ", ";
                             modositonevekmaradék += modositok[i].modosito_nev + " (" + modositok[i].modosito_darab.ToString() + "x" + modositok[i].modosito_teljesar.ToString() + ")";
-                            if (modositok[i].modosito_ar != 0)
+                            if (modositok[i].modosito_teljesar != 0)
                             {
                                 if (fizetosmodositonevekmaradék != "") fizetosmodositonevekmaradék += "\n";
                                 fizetosmodositonevekmaradék += modositok[i].modosito_nev + " (" + modositok[i].modosito_darab.ToString() + "x" + modositok[i].modosito_teljesar.ToString() + ")";
                             }
                             
-                            modositoosszeg += modositok[i].modosito_darab * modositok[i].modosito_teljesar;
+                            modositoosszeg = modositoosszege + modositok[i].modosito_darab * modositok[i].modosito_teljesar;
                             if (modositok[i].flag == 0)
                             {
                                 modositok[i].PropertyChanged += modositovaltozas2;
