@@ -884,12 +884,10 @@ namespace tableload
                 double kerekites = 0;
                 double vegossz = 0;
                 double vendegfizetesvegosszeg = 0;
-                double vendegfizeteskedvezmeny = 0;
                 double vendegfizetesszerviz = 0;
                 for (int ii = 0; ii < termekgrid.Length; ii++)
                 {
                     vendegfizetesvegosszeg += termekgrid[ii].vendegar;
-                    vendegfizeteskedvezmeny += termekgrid[ii].vendegkedvezmeny;
                     vendegfizetesszerviz += termekgrid[ii].vendegszervizdij;
                 }
                 // The amount due is the discounted goods plus service.
