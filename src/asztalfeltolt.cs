@@ -496,6 +496,7 @@ namespace tableload
                                             // New item. The fields below come from this first row;
                                             // modifier rows that follow update only modositok.
                                             termektomb = new termekgridtyp_alap();
+                                            vrendelesid = Convert.ToInt64(myReader["rendelesid"]);
                                             szek = Convert.ToInt32(myReader["szek_id"]);
                                             // Seat ids seen on items can raise the header seat
                                             // count, so the UI can show every occupied seat.
@@ -614,8 +615,6 @@ namespace tableload
                                             termektomb.rendelesiido = Convert.ToDateTime(myReader["rendelesido"]);
                                             termektomb.usernev = globals.ekezetconvert(myReader["unev"].ToString());
                                             termektomb.termeknev_teljes = termektomb.termeknev + " " + termektomb.kiszerelesnev;
-
-                                            vrendelesid = Convert.ToInt64(myReader["rendelesid"]);
                                         }
 
                                         // Rows without a modifier exist because of the LEFT JOIN
@@ -1083,9 +1082,10 @@ namespace tableload
                     {
                         globals.hiba(ex.Message + ex.StackTrace);
                     }
-                    // Repeats until the register succeeds. It stops early only when the register
+                    // Repeats until the register succeeds. It stops early when the register
                     // reports a failure with ujra == 0, and in that case nothing is written to the
-                    // database.
+                    // database. With no answer (no subscriber, or types 8, 9 and 13, which have no
+                    // hand-off here) the payment goes on without a register receipt.
                     while (prioremgy == 0 && szamlainvoiced == 0)
                     {
                         string asztalnev = "";
@@ -1143,6 +1143,7 @@ namespace tableload
                                 bealvissza("szervizafa", gepid)), vegossz, prioreszam, kerekites, 0, asztalnev, 0, borravalo, 0, null, elvitel, globals.forgalommezok.rendeles_szamlak + 1, kvendeg);
                         }
 
+                        if (blalal == null) break;
                         if (blalal.siker == 1)
                         {
                             priortranzam = blalal.transzam;

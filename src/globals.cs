@@ -103,7 +103,7 @@ namespace tableload
                 {
                     if (afabontass != "")
                         afabontass += "\r\n";
-                    afabontass += afabontas_list[i].afanev + "~~" + afabontas_list[i].netto.ToString() + "~" + afabontas_list[i].afa.ToString() + "~" + afabontas_list[i].brutto.ToString();
+                    afabontass += globals.ekezetconvert_vissza_tableload(afabontas_list[i].afanev) + "~~" + afabontas_list[i].netto.ToString() + "~" + afabontas_list[i].afa.ToString() + "~" + afabontas_list[i].brutto.ToString();
                 }
                 // The delivery fee is always put at a fixed 27% and marked szervizdije = 2. Net is
                 // rounded without an explicit midpoint mode, so it uses banker's rounding, unlike

@@ -180,17 +180,16 @@ namespace tableload
             if (modositok.Count == 0) { modositonevek = ""; modosito_mennyiseg_nevek = ""; modositoosszeg = 0; fizetosmodositonevek = "";termek_db_modos = 0; }
             else
             {
-                // The Add path only processes items from NewStartingIndex to the end. It appends
-                // them to the existing strings and adds to the existing sum and quantity instead
-                // of rebuilding. For an insertion in the middle, every later item is processed
-                // too.
+                // The Add path only processes the added items. It appends them to the existing
+                // strings and adds to the existing sum and quantity instead of rebuilding, so an
+                // insertion in the middle is listed at the end.
                 if (e != null && e.Action == NotifyCollectionChangedAction.Add)
                 {
                     string modositonevekmaradék = modositoneveke;
                     string modosito_mennyiseg_nevekmaradék = modosito_mennyiseg_neveke;
                     string fizetosmodositonevekmaradék = fizetosmodositoneveke;
                     double termek_db_modosmaradék = 0;
-                    for (int i = e.NewStartingIndex; i < modositok.Count; i++)
+                    for (int i = e.NewStartingIndex; i < e.NewStartingIndex + e.NewItems.Count; i++)
                     {
                         if (modositok[i].modosito_tipus == 1)
                         {

@@ -52,7 +52,9 @@ namespace tableload
         {
             try
             {
-                if (e.Action == NotifyCollectionChangedAction.Add)
+                // A Replace files the new item like an Add, then takes the old one out like a
+                // Remove.
+                if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Replace)
                 {
                     for (int i = 0; i < e.NewItems.Count; i++)
                     {
@@ -82,7 +84,7 @@ namespace tableload
                     }
                 }
 
-                if (e.Action == NotifyCollectionChangedAction.Remove)
+                if (e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Replace)
                 {
                     for (int i = 0; i < e.OldItems.Count; i++)
                     {
