@@ -582,8 +582,8 @@ namespace tableload
                                                 // be discounted.
                                                 if (!myReader["idoszakos_ar"].Equals(System.DBNull.Value) && termektomb.kapkedvez == 1)
                                                 {
-                                                    double dd = Convert.ToDouble(myReader["idoszakos_ar"]);
-                                                    if (dd < termektomb.termekar) termektomb.termekar = dd;
+                                                    double idoszakosar = Convert.ToDouble(myReader["idoszakos_ar"]);
+                                                    if (idoszakosar < termektomb.termekar) termektomb.termekar = idoszakosar;
                                                 }
                                             }
                                             else
@@ -892,12 +892,12 @@ namespace tableload
                 // The amount due is the discounted goods plus service.
                 vegossz = vendegfizetesvegosszeg + vendegfizetesszerviz;
                 List<fizetestype> fizetoeszkozok = new List<fizetestype>();
-                fizetestype fmt = new fizetestype();
-                fmt.penznem = fizetoeszkozid;
+                fizetestype ujfizetoeszkoz = new fizetestype();
+                ujfizetoeszkoz.penznem = fizetoeszkozid;
                 // The whole amount is booked on the one payment method given.
-                fmt.osszeg = vegossz;
-                fmt.arfolyam = 1;
-                fizetoeszkozok.Add(fmt);
+                ujfizetoeszkoz.osszeg = vegossz;
+                ujfizetoeszkoz.arfolyam = 1;
+                fizetoeszkozok.Add(ujfizetoeszkoz);
 
 
 
@@ -908,7 +908,7 @@ namespace tableload
                 string futardijmegnevezes = "";
                
 
-                double futarszinzi = 0;
+                double repoharvissza = 0;
                 // Collected but not used further.
                 for (int ii = 0; ii < fizetgrid.termekek.Count; ii++)
                 {
@@ -916,12 +916,12 @@ namespace tableload
                     {
                         if (fizetgrid.termekek[ii].repohar == 1)
                         {
-                            futarszinzi += fizetgrid.termekek[ii].termekarmod * fizetgrid.termekek[ii].termekdarab;
+                            repoharvissza += fizetgrid.termekek[ii].termekarmod * fizetgrid.termekek[ii].termekdarab;
                         }
 
                     }
                 }
-                double kivetelesfuturar = 0;
+                double szervizosszeg = 0;
                 double kedvezmenyezotermek = 0;
                 int utolsokedvezmenyezoindex = -1;
 
@@ -934,7 +934,7 @@ namespace tableload
                 {
                     if ((fizetgrid.termekek[ii].menu_id == fizetgrid.termekek[ii].rendelesid) || (fizetgrid.termekek[ii].menu_id == null))
                     {
-                        if (fizetgrid.termekek[ii].termekarmod > 0 && fizetgrid.termekek[ii].termekszerviz == 0) kivetelesfuturar += Math.Round(fizetgrid.termekek[ii].termekarmod * fizetgrid.termekek[ii].termekdarab, globals.alappenzkerek, MidpointRounding.AwayFromZero) * globals.aktszerviz / 100;
+                        if (fizetgrid.termekek[ii].termekarmod > 0 && fizetgrid.termekek[ii].termekszerviz == 0) szervizosszeg += Math.Round(fizetgrid.termekek[ii].termekarmod * fizetgrid.termekek[ii].termekdarab, globals.alappenzkerek, MidpointRounding.AwayFromZero) * globals.aktszerviz / 100;
                         if (fizetgrid.termekek[ii].termekarmod > 0)
                         {
                             if (fizetgrid.termekek[ii].kapkedvez == 1)
@@ -945,9 +945,9 @@ namespace tableload
                         }
                     }
                 }
-                if (kivetelesfuturar > 0)
+                if (szervizosszeg > 0)
                 {
-                    kivetelesfuturar = Math.Round(kivetelesfuturar, globals.alappenzkerek, MidpointRounding.AwayFromZero);
+                    szervizosszeg = Math.Round(szervizosszeg, globals.alappenzkerek, MidpointRounding.AwayFromZero);
                 }
 
                 double utolsokedvezmenycsokkentes = 0;
@@ -968,9 +968,9 @@ namespace tableload
                 // plus service, the excess is taken from the service. The discount is then capped
                 // at the goods value. For example: goods 500, service 60, discount 540 leaves
                 // service 20, discount 500, and the total lower by 40.
-                if ((kedvezmenyezotermek < utolsokedvezmenycsokkentes) && (kedvezmenyezotermek + kivetelesfuturar >= utolsokedvezmenycsokkentes))
+                if ((kedvezmenyezotermek < utolsokedvezmenycsokkentes) && (kedvezmenyezotermek + szervizosszeg >= utolsokedvezmenycsokkentes))
                 {
-                    kivetelesfuturar = kivetelesfuturar - (utolsokedvezmenycsokkentes - kedvezmenyezotermek);
+                    szervizosszeg = szervizosszeg - (utolsokedvezmenycsokkentes - kedvezmenyezotermek);
                     vegossz = vegossz - (utolsokedvezmenycsokkentes - kedvezmenyezotermek);
                     utolsokedvezmenycsokkentes = utolsokedvezmenycsokkentes - (utolsokedvezmenycsokkentes - kedvezmenyezotermek);
                 }
@@ -1038,7 +1038,7 @@ namespace tableload
                 }
                 if (rendeles_szamlak_id == "") return;
                 string priortranzam = "";
-                prioreladasvalasztype blalal = null;
+                prioreladasvalasztype penztarvalasz = null;
 
                 // Register types 3, 6, 8, 9, 10, 11 and 13 need a configured port, a customer that
                 // is not VIP type 1, and a non-zero total. Type 11 is also sent for a zero total.
@@ -1124,7 +1124,7 @@ namespace tableload
                         }
                         else if (bealvissza("penztartipus", gepid) == "10")
                         {
-                            blalal = bboxeladas_visszaa(fizetgrid, fizetoeszkozok, globals.afabontas(fizetgrid, globals.aktszerviz, kivetelesfuturar, globals.alappenzkerek, bealvissza("szernev", gepid),
+                            penztarvalasz = bboxeladas_visszaa(fizetgrid, fizetoeszkozok, globals.afabontas(fizetgrid, globals.aktszerviz, szervizosszeg, globals.alappenzkerek, bealvissza("szernev", gepid),
                                 bealvissza("szervizafa", gepid)), vegossz, prioreszam, kerekites, 0, asztalnev, 0, borravalo, 0, elvitel, null, kvendeg);
                         }
                         else if (bealvissza("penztartipus", gepid) == "9")
@@ -1138,21 +1138,21 @@ namespace tableload
 
 
                             // The receipt id passed here is the next counter value. It matches the
-                            // one assigned at 1107 only if no other receipt is taken in between.
-                            blalal = prioreladas_visszaa(fizetgrid, fizetoeszkozok, globals.afabontas(fizetgrid, globals.aktszerviz, kivetelesfuturar, globals.alappenzkerek, bealvissza("szernev", gepid),
+                            // szamlakid taken below only if no other receipt is taken in between.
+                            penztarvalasz = prioreladas_visszaa(fizetgrid, fizetoeszkozok, globals.afabontas(fizetgrid, globals.aktszerviz, szervizosszeg, globals.alappenzkerek, bealvissza("szernev", gepid),
                                 bealvissza("szervizafa", gepid)), vegossz, prioreszam, kerekites, 0, asztalnev, 0, borravalo, 0, null, elvitel, globals.forgalommezok.rendeles_szamlak + 1, kvendeg);
                         }
 
-                        if (blalal == null) break;
-                        if (blalal.siker == 1)
+                        if (penztarvalasz == null) break;
+                        if (penztarvalasz.siker == 1)
                         {
-                            priortranzam = blalal.transzam;
+                            priortranzam = penztarvalasz.transzam;
 
                             prioremgy = 1;
                         }
                         else
                         {
-                            if (blalal.ujra == 0)
+                            if (penztarvalasz.ujra == 0)
                             {
                                 return;
                             }
@@ -1308,9 +1308,9 @@ namespace tableload
                         // Up to three attempts. Only MySQL errors 1205 (lock wait timeout) and
                         // 1213 (deadlock) are retried, each after a one-second pause; anything
                         // else is thrown at once.
-                        int loopy = 3;
+                        int probalkozas = 3;
                         bool sikeres = false;
-                        while (loopy > 0 && sikeres == false)
+                        while (probalkozas > 0 && sikeres == false)
                         {
 
                             using (MySqlTransaction myTrans = myConnection.BeginTransaction())
@@ -1324,21 +1324,21 @@ namespace tableload
                                     vfpklda = "";
                                     vendegarat = 0;
                                     {
-                                        if (blalal != null)
+                                        if (penztarvalasz != null)
                                         {
                                             // A register failure that still allowed the payment is
                                             // recorded in the log, with the message cut to 255
                                             // characters.
-                                            if (blalal.siker == 0)
+                                            if (penztarvalasz.siker == 0)
                                             {
-                                                fruitlogtype ffff = new fruitlogtype(gepid);
-                                                ffff.hivatkozas_id = rendelesid;
-                                                ffff.asztal_id = asztal_id;
-                                                ffff.tipus = logtipusok.PenztarGepHiba;
-                                                if (blalal.hiba.Length > 255) blalal.hiba = blalal.hiba.Substring(0, 255);
-                                                ffff.field1 = blalal.hiba;
-                                                ffff.field2 = blalal.ujra.ToString();
-                                                globals.fruigloginsert(ffff, myTrans);
+                                                fruitlogtype ujlog = new fruitlogtype(gepid);
+                                                ujlog.hivatkozas_id = rendelesid;
+                                                ujlog.asztal_id = asztal_id;
+                                                ujlog.tipus = logtipusok.PenztarGepHiba;
+                                                if (penztarvalasz.hiba.Length > 255) penztarvalasz.hiba = penztarvalasz.hiba.Substring(0, 255);
+                                                ujlog.field1 = penztarvalasz.hiba;
+                                                ujlog.field2 = penztarvalasz.ujra.ToString();
+                                                globals.fruigloginsert(ujlog, myTrans);
                                             }
                                         }
                                         // Builds one entry per menu header: its quantity, its
@@ -1350,21 +1350,21 @@ namespace tableload
                                         {
                                             if ((fizetgrid.termekek[ii].menu_id == fizetgrid.termekek[ii].rendelesid) && (fizetgrid.termekek[ii].menu_id != null))
                                             {
-                                                menufizetkiszamoltype kerekit = new menufizetkiszamoltype();
-                                                kerekit.fomenudarab = fizetgrid.termekek[ii].termekdarabfelütött;
-                                                kerekit.menuid = fizetgrid.termekek[ii].rendelesid;
-                                                kerekit.fomenuar = fizetgrid.termekek[ii].termekarmod;
+                                                menufizetkiszamoltype ujmenu = new menufizetkiszamoltype();
+                                                ujmenu.fomenudarab = fizetgrid.termekek[ii].termekdarabfelütött;
+                                                ujmenu.menuid = fizetgrid.termekek[ii].rendelesid;
+                                                ujmenu.fomenuar = fizetgrid.termekek[ii].termekarmod;
                                                 for (int jj = 0; jj < fizetgrid.termekek.Count; jj++)
                                                 {
                                                     if ((fizetgrid.termekek[jj].menu_id == fizetgrid.termekek[ii].rendelesid) && (jj != ii))
                                                     {
-                                                        kerekit.utolsoelem = jj;
+                                                        ujmenu.utolsoelem = jj;
                                                         // A zero-priced component counts as 0.000001 so it
                                                         // still gets a share and the divisor is never zero.
-                                                        kerekit.menuteljesar += fizetgrid.termekek[jj].termekarmod == 0 ? 0.000001 : fizetgrid.termekek[jj].termekarmod;
+                                                        ujmenu.menuteljesar += fizetgrid.termekek[jj].termekarmod == 0 ? 0.000001 : fizetgrid.termekek[jj].termekarmod;
                                                     }
                                                 }
-                                                menufizetkiszamolo.Add(kerekit);
+                                                menufizetkiszamolo.Add(ujmenu);
                                             }
                                         }
 
@@ -1414,12 +1414,12 @@ namespace tableload
                                                 using (MySqlCommand myCommand1 = new MySqlCommand(sql, myConnection, myTrans))
                                                 {
                                                     myCommand1.CommandTimeout = 99999;
-                                                    int kdstomb2 = 0;
-                                                    for (int jj = 0; jj < kdstomb.Length && kdstomb2 == 0; jj++)
+                                                    int kdsben = 0;
+                                                    for (int jj = 0; jj < kdstomb.Length && kdsben == 0; jj++)
                                                     {
-                                                        if (kdstomb[jj] == fizetgrid.termekek[ii].termekid.ToString()) kdstomb2 = 1;
+                                                        if (kdstomb[jj] == fizetgrid.termekek[ii].termekid.ToString()) kdsben = 1;
                                                     }
-                                                    if (kdstomb2 == 0)
+                                                    if (kdsben == 0)
                                                     {
                                                         myCommand1.Parameters.AddWithValue("@kds_kiadva", 1);
                                                     }
@@ -1435,8 +1435,8 @@ namespace tableload
                                                     // 3 components of 1 each, 333, 333 and 334.
                                                     if (fizetgrid.termekek[ii].menu_id != fizetgrid.termekek[ii].rendelesid && fizetgrid.termekek[ii].menu_id != null)
                                                     {
-                                                        double atmp = fizetgrid.termekek[ii].termekarmod;
-                                                        if (atmp == 0) atmp = 0.000001;
+                                                        double tetelar = fizetgrid.termekek[ii].termekarmod;
+                                                        if (tetelar == 0) tetelar = 0.000001;
                                                         int megvanamenu = 0;
                                                         for (int jj = 0; jj < menufizetkiszamolo.Count; jj++)
                                                         {
@@ -1450,9 +1450,9 @@ namespace tableload
                                                                 }
                                                                 else
                                                                 {
-                                                                    double tmpvalami = Math.Round(menufizetkiszamolo[jj].fomenuar * atmp / menufizetkiszamolo[jj].menuteljesar, globals.alappenzkerek);
-                                                                    menufizetkiszamolo[jj].menuarelkoltve += tmpvalami;
-                                                                    myCommand1.Parameters.AddWithValue("@fizetettar", tmpvalami);
+                                                                    double menuresz = Math.Round(menufizetkiszamolo[jj].fomenuar * tetelar / menufizetkiszamolo[jj].menuteljesar, globals.alappenzkerek);
+                                                                    menufizetkiszamolo[jj].menuarelkoltve += menuresz;
+                                                                    myCommand1.Parameters.AddWithValue("@fizetettar", menuresz);
                                                                 }
 
                                                             }
@@ -1504,8 +1504,8 @@ namespace tableload
                                                     myCommand.CommandTimeout = 99999;
                                                     if (fizetgrid.termekek[ii].menu_id != fizetgrid.termekek[ii].rendelesid && fizetgrid.termekek[ii].menu_id != null)
                                                     {
-                                                        double atmp = fizetgrid.termekek[ii].termekarmod;
-                                                        if (atmp == 0) atmp = 0.000001;
+                                                        double tetelar = fizetgrid.termekek[ii].termekarmod;
+                                                        if (tetelar == 0) tetelar = 0.000001;
                                                         int megvanamenu = 0;
                                                         for (int jj = 0; jj < menufizetkiszamolo.Count; jj++)
                                                         {
@@ -1519,9 +1519,9 @@ namespace tableload
                                                                 }
                                                                 else
                                                                 {
-                                                                    double tt2 = Math.Round(menufizetkiszamolo[jj].fomenuar * atmp / menufizetkiszamolo[jj].menuteljesar, globals.alappenzkerek);
-                                                                    menufizetkiszamolo[jj].menuarelkoltve += tt2;
-                                                                    myCommand.Parameters.AddWithValue("@fizetettar", tt2);
+                                                                    double menuresz = Math.Round(menufizetkiszamolo[jj].fomenuar * tetelar / menufizetkiszamolo[jj].menuteljesar, globals.alappenzkerek);
+                                                                    menufizetkiszamolo[jj].menuarelkoltve += menuresz;
+                                                                    myCommand.Parameters.AddWithValue("@fizetettar", menuresz);
                                                                 }
 
                                                             }
@@ -1541,8 +1541,8 @@ namespace tableload
                                                     {
                                                         myCommand.Parameters.AddWithValue("@termek_ar", fizetgrid.termekek[ii].teljesar);
                                                     }
-                                                    int z8 = myCommand.ExecuteNonQuery();
-                                                    if (z8 == 0) globals.hiba("SZAMLAINSERT " + sql);
+                                                    int lefutott = myCommand.ExecuteNonQuery();
+                                                    if (lefutott == 0) globals.hiba("SZAMLAINSERT " + sql);
                                                 }
                                             }
                                         }
@@ -1552,7 +1552,7 @@ namespace tableload
                                         // three spaces.
                                         string nyomtatkep = "";
                                         double kedv = 0;
-                                        double fszerviz = kivetelesfuturar;
+                                        double fszerviz = szervizosszeg;
                                         for (int ii = 0; ii < fizetgrid.termekek.Count; ii++)
                                         {
                                             // The discount line on the receipt is recomputed from
@@ -1577,11 +1577,11 @@ namespace tableload
                                                         // Quantity-type modifiers print quantity × amount,
                                                         // and only when positive. Other modifiers are
                                                         // printed only when they have a price.
-                                                        double mm = fizetgrid.termekek[ii].modositok[jj].modosito_darab * fizetgrid.termekek[ii].modositok[jj].modosito_mennyiseg;
-                                                        if (mm > 0)
+                                                        double mennyiseg = fizetgrid.termekek[ii].modositok[jj].modosito_darab * fizetgrid.termekek[ii].modositok[jj].modosito_mennyiseg;
+                                                        if (mennyiseg > 0)
                                                         {
-                                                            nyomtatkep += "~" + (mm.ToString()) + "x~" + "100" + "~" + "~" + "   " + (mm).ToString() + " " + fizetgrid.termekek[ii].kiszerelesnev + " " + fizetgrid.termekek[ii].modositok[jj].modosito_nev +
-                                                                    " (" + Math.Round(mm * fizetgrid.termekek[ii].teljesarmod, globals.alappenzkerek).ToString() + ")" + "\r\n";
+                                                            nyomtatkep += "~" + (mennyiseg.ToString()) + "x~" + "100" + "~" + "~" + "   " + (mennyiseg).ToString() + " " + fizetgrid.termekek[ii].kiszerelesnev + " " + fizetgrid.termekek[ii].modositok[jj].modosito_nev +
+                                                                    " (" + Math.Round(mennyiseg * fizetgrid.termekek[ii].teljesarmod, globals.alappenzkerek).ToString() + ")" + "\r\n";
                                                         }
                                                     }
                                                     else
@@ -1823,20 +1823,20 @@ namespace tableload
                                         // payment.
                                         try
                                         {
-                                            fruitlogtype ffff = new fruitlogtype(gepid);
-                                            ffff.hivatkozas_id = rendelesid;
-                                            ffff.asztal_id = asztal_id;
-                                            if (reszfizetes == 1) ffff.tipus = logtipusok.reszfizetes;
-                                            else ffff.tipus = logtipusok.fizetes;
-                                            ffff.field1 = vegossz.ToString();
-                                            ffff.field2 = szamlakid.ToString();
-                                            globals.fruigloginsert(ffff, myTrans);
+                                            fruitlogtype ujlog = new fruitlogtype(gepid);
+                                            ujlog.hivatkozas_id = rendelesid;
+                                            ujlog.asztal_id = asztal_id;
+                                            if (reszfizetes == 1) ujlog.tipus = logtipusok.reszfizetes;
+                                            else ujlog.tipus = logtipusok.fizetes;
+                                            ujlog.field1 = vegossz.ToString();
+                                            ujlog.field2 = szamlakid.ToString();
+                                            globals.fruigloginsert(ujlog, myTrans);
                                         }
                                         catch (Exception ex)
                                         {
                                             globals.hiba(ex.Message + sql + ex.StackTrace);
                                         }
-                                        long akt1 = globals.forgalommezok.asztal_rendeles_szamlak + 1;
+                                        long asztrendszamlakid = globals.forgalommezok.asztal_rendeles_szamlak + 1;
                                         globals.forgalommezok.asztal_rendeles_szamlak++;
 
 
@@ -1845,13 +1845,13 @@ namespace tableload
                                         using (MySqlCommand myCommand = new MySqlCommand(sql, myConnection, myTrans))
                                         {
                                             myCommand.CommandTimeout = 99999;
-                                            myCommand.Parameters.AddWithValue("@asztrend_szamlak", akt1);
+                                            myCommand.Parameters.AddWithValue("@asztrend_szamlak", asztrendszamlakid);
                                             myCommand.Parameters.AddWithValue("@x_asztal_rendeles_id", rendelesid);
                                             myCommand.Parameters.AddWithValue("@x_rendeles_szamlak_id", szamlakid);
                                             int lefutott = myCommand.ExecuteNonQuery();
                                             if (lefutott == 0) globals.hiba("SZAMLAINSERT " + sql);
                                         }
-                                        sql = "UPDATE szinkron SET asztal_rendeles_szamlak = '" + Math.Max(globals.forgalommezok.asztal_rendeles_szamlak, akt1).ToString() + "'";
+                                        sql = "UPDATE szinkron SET asztal_rendeles_szamlak = '" + Math.Max(globals.forgalommezok.asztal_rendeles_szamlak, asztrendszamlakid).ToString() + "'";
                                         using (MySqlCommand myCommand = new MySqlCommand(sql, myConnection, myTrans))
                                         {
                                             myCommand.CommandTimeout = 99999;
@@ -1950,13 +1950,13 @@ namespace tableload
                                         {
                                             try
                                             {
-                                                fruitlogtype ffff = new fruitlogtype(gepid);
-                                                ffff.hivatkozas_id = rendelesid;
-                                                ffff.asztal_id = asztal_id;
-                                                ffff.tipus = logtipusok.zaras;
-                                                ffff.field1 = szamlakid.ToString();
-                                                ffff.field2 = "fizetes";
-                                                globals.fruigloginsert(ffff, myTrans);
+                                                fruitlogtype ujlog = new fruitlogtype(gepid);
+                                                ujlog.hivatkozas_id = rendelesid;
+                                                ujlog.asztal_id = asztal_id;
+                                                ujlog.tipus = logtipusok.zaras;
+                                                ujlog.field1 = szamlakid.ToString();
+                                                ujlog.field2 = "fizetes";
+                                                globals.fruigloginsert(ujlog, myTrans);
                                             }
                                             catch (Exception ex)
                                             {
@@ -1978,8 +1978,8 @@ namespace tableload
                                     {
                                         globals.hiba("RETRY");
                                         Thread.Sleep(1000);
-                                        loopy--;
-                                        if (loopy == 0)
+                                        probalkozas--;
+                                        if (probalkozas == 0)
                                         {
                                             throw ex;
                                         }

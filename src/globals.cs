@@ -466,13 +466,13 @@ namespace tableload
                             }
                             if (termek_arok != 0)
                             {
-                                double afasmegvanemúsn = 0;
+                                double osszbrutto = 0;
                                 int utolsoelem = 0;
                                 for (int ii = 0; ii < afabontas_list.Count; ii++)
                                 {
                                     if (afabontas_list[ii].brutto > 0 && afabontas_list[ii].drse == 0)
                                     {
-                                        afasmegvanemúsn += afabontas_list[ii].brutto;
+                                        osszbrutto += afabontas_list[ii].brutto;
                                         int van = 0;
                                         for (int j = 0; j < servafabontas.Count; j++)
                                         {
@@ -507,7 +507,7 @@ namespace tableload
                                         // eligible gross, and the last rate takes the remainder.
                                         // Example: a charge of 100 over 27% with 600 and 5% with
                                         // 400 gives 60, then 100 - 60 = 40.
-                                        ujelem.brutto = Math.Round((szervizdijfizetendo * servafabontas[j].brutto) / afasmegvanemúsn, alappenzkerek);
+                                        ujelem.brutto = Math.Round((szervizdijfizetendo * servafabontas[j].brutto) / osszbrutto, alappenzkerek);
                                         mitmarfizettemervenn += ujelem.brutto;
 
                                     }
@@ -521,13 +521,13 @@ namespace tableload
 
                             if (teljesafabontas_list.Count != 0)
                             {
-                                double afasmegvanemúsn = 0;
+                                double osszbrutto = 0;
                                 int utolsoelem = 0;
                                 for (int ii = 0; ii < teljesafabontas_list.Count; ii++)
                                 {
                                     if (teljesafabontas_list[ii].brutto > 0 && teljesafabontas_list[ii].drse == 0)
                                     {
-                                        afasmegvanemúsn += teljesafabontas_list[ii].brutto;
+                                        osszbrutto += teljesafabontas_list[ii].brutto;
                                         int van = 0;
                                         for (int j = 0; j < servafabontas.Count; j++)
                                         {
@@ -558,7 +558,7 @@ namespace tableload
 
                                     if (j != servafabontas.Count - 1)
                                     {
-                                        ujelem.brutto = Math.Round((szervizdijfizetendo * servafabontas[j].brutto) / afasmegvanemúsn, alappenzkerek);
+                                        ujelem.brutto = Math.Round((szervizdijfizetendo * servafabontas[j].brutto) / osszbrutto, alappenzkerek);
                                         mitmarfizettemervenn += ujelem.brutto;
 
                                     }
