@@ -108,9 +108,6 @@ namespace tableload
         /// </summary>
         public void asztalfeltoltes()
         {
-            long starta = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds;
-
-            long endta;
             try
             {
                 aktivelvitel = 0;
@@ -374,7 +371,6 @@ namespace tableload
                                 termekgridtyp_alap termektomb = null;
                                 long vrendelesid = -1;
                                 int szek = 0;
-                                int vkor_szam = 0;
                                 while (myReader.Read())
                                 {
                                     try
@@ -433,9 +429,7 @@ namespace tableload
                                                                 // already at money precision. For example, 333 at
                                                                 // 12.5% with 0 decimals: round(374.625) = 375, minus
                                                                 // 333, gives 42.
-                                                                double ad = Math.Round(termektomb.termekarmod * termektomb.termekdarab * (1 + globals.aktszerviz / 100), alappenzkerek, MidpointRounding.AwayFromZero);
-                                                                double bc = Math.Round(termektomb.termekarmod * termektomb.termekdarab, alappenzkerek, MidpointRounding.AwayFromZero);
-                                                                termekgrid[0].vendegszervizdij +=ad-bc;
+                                                                termekgrid[0].vendegszervizdij += Math.Round(termektomb.termekarmod * termektomb.termekdarab * (1 + globals.aktszerviz / 100), alappenzkerek, MidpointRounding.AwayFromZero) - Math.Round(termektomb.termekarmod * termektomb.termekdarab, alappenzkerek, MidpointRounding.AwayFromZero);
                                                             }
                                                         }
                                                     }
@@ -459,9 +453,7 @@ namespace tableload
                                                             }
                                                             else
                                                             {
-                                                                double ad = Math.Round(termektomb.termekarmod * termektomb.termekdarab * (1 + globals.aktszerviz / 100), alappenzkerek, MidpointRounding.AwayFromZero);
-                                                                double bc = Math.Round(termektomb.termekarmod * termektomb.termekdarab, alappenzkerek, MidpointRounding.AwayFromZero);
-                                                                termekgrid[szek].vendegszervizdij += ad - bc;
+                                                                termekgrid[szek].vendegszervizdij += Math.Round(termektomb.termekarmod * termektomb.termekdarab * (1 + globals.aktszerviz / 100), alappenzkerek, MidpointRounding.AwayFromZero) - Math.Round(termektomb.termekarmod * termektomb.termekdarab, alappenzkerek, MidpointRounding.AwayFromZero);
                                                             }
                                                         }
                                                     }
@@ -485,9 +477,7 @@ namespace tableload
                                                             }
                                                             else
                                                             {
-                                                                double ad = Math.Round(termektomb.termekarmod * termektomb.termekdarab * (1 + globals.aktszerviz / 100), alappenzkerek, MidpointRounding.AwayFromZero);
-                                                                double bc = Math.Round(termektomb.termekarmod * termektomb.termekdarab, alappenzkerek, MidpointRounding.AwayFromZero);
-                                                                termekgrid[termektomb.kor_szam + 1].vendegszervizdij += ad - bc;
+                                                                termekgrid[termektomb.kor_szam + 1].vendegszervizdij += Math.Round(termektomb.termekarmod * termektomb.termekdarab * (1 + globals.aktszerviz / 100), alappenzkerek, MidpointRounding.AwayFromZero) - Math.Round(termektomb.termekarmod * termektomb.termekdarab, alappenzkerek, MidpointRounding.AwayFromZero);
                                                             }
                                                         }
                                                     }
@@ -681,9 +671,7 @@ namespace tableload
                                                 }
                                                 else
                                                 {
-                                                    double ad = Math.Round(termektomb.termekarmod * termektomb.termekdarab * (1 + globals.aktszerviz / 100), alappenzkerek, MidpointRounding.AwayFromZero);
-                                                    double bc = Math.Round(termektomb.termekarmod * termektomb.termekdarab, alappenzkerek, MidpointRounding.AwayFromZero);
-                                                    termekgrid[0].vendegszervizdij += ad - bc;
+                                                    termekgrid[0].vendegszervizdij += Math.Round(termektomb.termekarmod * termektomb.termekdarab * (1 + globals.aktszerviz / 100), alappenzkerek, MidpointRounding.AwayFromZero) - Math.Round(termektomb.termekarmod * termektomb.termekdarab, alappenzkerek, MidpointRounding.AwayFromZero);
                                                 }
                                             }
                                         }
@@ -707,9 +695,7 @@ namespace tableload
                                                 }
                                                 else
                                                 {
-                                                    double ad = Math.Round(termektomb.termekarmod * termektomb.termekdarab * (1 + globals.aktszerviz / 100), alappenzkerek, MidpointRounding.AwayFromZero);
-                                                    double bc = Math.Round(termektomb.termekarmod * termektomb.termekdarab, alappenzkerek, MidpointRounding.AwayFromZero);
-                                                    termekgrid[szek].vendegszervizdij += ad - bc;
+                                                    termekgrid[szek].vendegszervizdij += Math.Round(termektomb.termekarmod * termektomb.termekdarab * (1 + globals.aktszerviz / 100), alappenzkerek, MidpointRounding.AwayFromZero) - Math.Round(termektomb.termekarmod * termektomb.termekdarab, alappenzkerek, MidpointRounding.AwayFromZero);
                                                 }
                                             }
                                         }
@@ -733,9 +719,7 @@ namespace tableload
                                                 }
                                                 else
                                                 {
-                                                    double ad = Math.Round(termektomb.termekarmod * termektomb.termekdarab * (1 + globals.aktszerviz / 100), alappenzkerek, MidpointRounding.AwayFromZero);
-                                                    double bc = Math.Round(termektomb.termekarmod * termektomb.termekdarab, alappenzkerek, MidpointRounding.AwayFromZero);
-                                                    termekgrid[termektomb.kor_szam + 1].vendegszervizdij += ad - bc;
+                                                    termekgrid[termektomb.kor_szam + 1].vendegszervizdij += Math.Round(termektomb.termekarmod * termektomb.termekdarab * (1 + globals.aktszerviz / 100), alappenzkerek, MidpointRounding.AwayFromZero) - Math.Round(termektomb.termekarmod * termektomb.termekdarab, alappenzkerek, MidpointRounding.AwayFromZero);
                                                 }
                                             }
                                         }
@@ -789,8 +773,6 @@ namespace tableload
             {
 
             }
-            // The end timestamp is taken but not used.
-            endta = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds;
         }
 
         
@@ -1002,10 +984,8 @@ namespace tableload
                             }
                             else
                             {
-                                int kisebb1 = 0;
                                 int plusz1 = 0;
                                 if (fizetgrid.termekek[ii].termekar > 0) plusz1 = 1;
-                                if (globals.alappenznem.Trim().ToLower() != "ft") kisebb1 = 2;
                                 double ar = Math.Round(((osszehvetelkedvezaranyos) * fizetgrid.termekek[ii].termekarmod * fizetgrid.termekek[ii].termekdarab) / kedvezmenyezotermek, 0);
                                 osszkedveff += ar;
                                 fizetgrid.termekek[ii].termekar = fizetgrid.termekek[ii].termekar - (ar / fizetgrid.termekek[ii].termekdarab);
@@ -1297,7 +1277,6 @@ namespace tableload
                         ObservableCollection<afabonttype> afalist = new ObservableCollection<afabonttype>();
                         ObservableCollection<afabonttype> afalist_gyorsnyugta = new ObservableCollection<afabonttype>();
                         long szamlakid = -1;
-                        double vendegarat = 0;
 
                         // Ids are handed out from in-memory counters and then written back to
                         // szinkron inside the same transaction. A deadlock retry reuses the ids
@@ -1322,7 +1301,6 @@ namespace tableload
                                     afalist.Clear();
                                     afalist_gyorsnyugta.Clear();
                                     vfpklda = "";
-                                    vendegarat = 0;
                                     {
                                         if (penztarvalasz != null)
                                         {
@@ -1641,14 +1619,14 @@ namespace tableload
                                         // Total lines in the form "amount|label": total without
                                         // rounding, the rounding when non-zero, and the amount
                                         // payable.
-                                        string vegoss = globals.ekezetconvert_vissza(globals.szamformaz(Math.Round(vegossz - kerekites, globals.alappenzkerek, MidpointRounding.AwayFromZero)).ToString() + globals.alappenznem)
+                                        string vegoss = globals.ekezetconvert_vissza(globals.szamformaz(Math.Round(vegossz - kerekites, globals.alappenzkerek, MidpointRounding.AwayFromZero)) + globals.alappenznem)
                                             + "|" + globals.ekezetconvert_vissza(globals.szava("Összesen:"));
                                         if (kerekites != 0)
                                         {
-                                            vegoss += "\r\n" + globals.ekezetconvert_vissza(globals.szamformaz(Math.Round(kerekites, globals.alappenzkerek, MidpointRounding.AwayFromZero)).ToString() + globals.alappenznem)
+                                            vegoss += "\r\n" + globals.ekezetconvert_vissza(globals.szamformaz(Math.Round(kerekites, globals.alappenzkerek, MidpointRounding.AwayFromZero)) + globals.alappenznem)
                                                 + "|" + globals.ekezetconvert_vissza(globals.szava("Kerekítés:"));
                                         }
-                                        vegoss += "\r\n" + globals.ekezetconvert_vissza(globals.szamformaz(Math.Round(vegossz, globals.alappenzkerek, MidpointRounding.AwayFromZero)).ToString() + globals.alappenznem)
+                                        vegoss += "\r\n" + globals.ekezetconvert_vissza(globals.szamformaz(Math.Round(vegossz, globals.alappenzkerek, MidpointRounding.AwayFromZero)) + globals.alappenznem)
                                             + "|" + globals.ekezetconvert_vissza(globals.szava("Fizetendő:"));
 
                                         // The euro equivalent is shown only when a euro rate
@@ -1658,7 +1636,7 @@ namespace tableload
                                         {
                                             if (bealvissza("gyorsgomb", gepid).Split(',').Contains("3"))
                                             {
-                                                vegoss += "\r\n" + "(" + globals.ekezetconvert_vissza(globals.szamformaz(Math.Round(vegossz / (double)globals.euroar, 2, MidpointRounding.AwayFromZero)).ToString() + " Eu" + ")" + "|");
+                                                vegoss += "\r\n" + "(" + globals.ekezetconvert_vissza(globals.szamformaz(Math.Round(vegossz / (double)globals.euroar, 2, MidpointRounding.AwayFromZero)) + " Eu" + ")" + "|");
                                             }
                                         }
 

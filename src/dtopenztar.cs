@@ -129,9 +129,9 @@ namespace tableload
             get
             {
                 if (arfolyam != 1)
-                    return globals.szamformaz(osszeg).ToString() + " " + rovidnev + "\n(" + globals.szamformaz(Math.Round(osszeg * arfolyam, globals.alappenzkerek)) + globals.alappenznem + ")";
+                    return globals.szamformaz(osszeg) + " " + rovidnev + "\n(" + globals.szamformaz(Math.Round(osszeg * arfolyam, globals.alappenzkerek)) + globals.alappenznem + ")";
                 else
-                    return globals.szamformaz(osszeg).ToString() + " " + rovidnev;
+                    return globals.szamformaz(osszeg) + " " + rovidnev;
             }
         }
         public int kesz { get; set; }

@@ -44,17 +44,13 @@ namespace tableload
        
         public static DateTime curtim()
         {
-            DateTime now = DateTime.Now;
-            return now;
-
+            return DateTime.Now;
         }
 
         public static string curtime()
 
         {
-            DateTime now = DateTime.Now;
-            var date_str = "yyyy-MM-dd HH:mm:ss";
-            return now.ToString(date_str);
+            return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
         }
         public static string Subs(this string str, int hossz)
         {
